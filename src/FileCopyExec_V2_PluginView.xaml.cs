@@ -10,6 +10,7 @@ using System.Text.Json.Nodes;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using STCM.Core.Resources.Models;
 
 namespace FileCopyExec_V2_Plugin
@@ -357,6 +358,16 @@ namespace FileCopyExec_V2_Plugin
 
             EnsureTabView(selectedTab);
             SaveConfiguration();
+        }
+
+        private static T? FindVisualAncestor<T>(DependencyObject? element) where T : DependencyObject
+        {
+            while (element is not null and not T)
+            {
+                element = VisualTreeHelper.GetParent(element);
+            }
+
+            return element as T;
         }
 
         private void RenameTextBox_LostFocus(object sender, RoutedEventArgs e)
