@@ -141,7 +141,7 @@ namespace FileCopyExec_V2_Plugin.Services
                     items.Add(placeholder);
                 }
 
-                LogInfo($"Scan complete: {items.Count} files in {basePath}");
+                LogInfo($"Scan complete: {fileItems.Count} files in {basePath}");
             }
             catch (OperationCanceledException)
             {

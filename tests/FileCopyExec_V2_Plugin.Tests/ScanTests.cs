@@ -37,7 +37,12 @@ namespace FileCopyExec_V2_Plugin.Tests
         [Fact]
         public async Task ScanGivesOnePlaceholderForAnEmptyFolderAndNothingForAMissingFolderOrACancelledScan()
         {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
             var empty = await _service.ScanDirectoryAsync(_basePath, 1);
+            Console.SetOut(console);
+            Assert.Contains($"Scan complete: 0 files in {_basePath}", output.ToString());
             var placeholder = Assert.Single(empty);
             Assert.True(placeholder.IsPlaceholder);
             Assert.Equal("No files found", placeholder.DisplayRelativePath);
